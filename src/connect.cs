@@ -392,12 +392,9 @@ namespace InSim
 			    CloseUDP();	
 
 	    }
-	    /// <summary>
-	    /// In TCP mode uc is never assigned by the connect path.
-	    /// </summary>
 	    public void CloseTCP()
 	    {
-		    uc.Close();		    
+		    tc.Close();		    
 	    }
 
 	    public void CloseUDP()
@@ -436,7 +433,9 @@ namespace InSim
 	    public uint verifyID(byte [] packet)
 	    {
 		    uint value = 0;
-
+		    // A 96-byte telemetry packet carries its ID in the last four bytes, little-endian.
+		    if (packet.Length == 96)
+			    value = (uint)(packet[92] | packet[93] << 8 | packet[94] << 16 | packet[95] << 24);
 		    return value;
 	    }
 

@@ -59,9 +59,9 @@ namespace InSim
 
         public static byte[] MSX(byte ReqI, string msg)
         {
-            // The cap of 96 fills the whole text field, so a 96-character message has no zero
-            // terminator inside the packet.
-            int length = msg.Length > 96 ? 96 : msg.Length;
+            // Text is capped at 95 characters so the 96-byte text field keeps its last byte zero
+            // as a terminator.
+            int length = msg.Length > 95 ? 95 : msg.Length;
 
             byte[] outMsg = new byte[100];
             outMsg[0] = 100;						// size
@@ -83,7 +83,7 @@ namespace InSim
             outMsg[3] = 0;
 
             // Copy the bytes, don't use string
-            Array.Copy(msg, 0, outMsg, 4, Math.Min(96, msg.Length));
+            Array.Copy(msg, 0, outMsg, 4, Math.Min(95, msg.Length));
 
 
             
@@ -414,12 +414,12 @@ namespace InSim
             outMsg[11] = (byte)H;
             CodePage.GetBytes(buttonText, 0, buttonText.Length, outMsg, 12);
 
-            // Zeros at offset 12 and at 12 + LengthCap mark the caption's start and end. This
+            // Zeros at offset 12 and at 13 + LengthCap mark the caption's start and end. This
             // assumes one byte per character and a caption shorter than the truncated text.
             if (LengthCap != 0)
             {
                 outMsg[12] = 0;
-                outMsg[12 + LengthCap] = 0;
+                outMsg[13 + LengthCap] = 0;
             }
 
             return outMsg;
