@@ -195,6 +195,7 @@ namespace InSim
             {
                 OutGplayPort = port - 1000;
                 createListener(OutGplayPort);
+                _listener.ReceiveTimeout = 1000;
             }
             else
                 OutGplayPort = 0;
@@ -211,6 +212,8 @@ namespace InSim
 				    
 				    // prevent fragmentation of UDP Packages
 				    uc.DontFragment = true;
+				    // A receive gives up after a second, so an unanswered init packet is sent again.
+				    uc.Client.ReceiveTimeout = 1000;
 			    }
 			    catch 
 			    {
@@ -243,6 +246,7 @@ namespace InSim
 				    }
 				    catch 
 				    {
+					    uc.Close();
 					    if (timeout++ > timeoutMax)
 					    {
 						    Console.WriteLine("");
@@ -264,6 +268,10 @@ namespace InSim
 				    continue;
 			    break;
 		    }
+		    // Once connected, receives wait as long as it takes again.
+		    uc.Client.ReceiveTimeout = 0;
+		    if (enableOutG)
+			    _listener.ReceiveTimeout = 0;
 		    Console.WriteLine("");
 		    Console.WriteLine("Connection OK");
 
@@ -390,6 +398,9 @@ namespace InSim
 			    CloseTCP();			
 		    else
 			    CloseUDP();	
+		    if (enableOutG)
+			    _listener.Close();
+		    _sender.Close();
 
 	    }
 	    public void CloseTCP()

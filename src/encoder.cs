@@ -242,8 +242,8 @@ namespace InSim
 
         /// <summary>
         /// The port is split low byte first, e.g. 28999 gives bytes 71 and 113. The admin password
-        /// goes at offset 12 and the app name at offset 28 with no length limit, so longer strings
-        /// overrun the 44-byte array and throw.
+        /// goes at offset 12 and the app name at offset 28, each cut to 15 characters so that its
+        /// 16-byte field ends in a zero.
         /// </summary>
         public static byte[] ISI(byte ReqI, string adminPass, int portNum, byte mciSeconds, string nameApp, bool local)
         {
@@ -271,8 +271,8 @@ namespace InSim
             // written.
             p[10] = 100; // Interval
             p[11] = 0; 
-            System.Text.Encoding.ASCII.GetBytes(adminPass, 0, adminPass.Length, p, 12);
-            System.Text.Encoding.ASCII.GetBytes(nameApp, 0, nameApp.Length, p, 28);
+            System.Text.Encoding.ASCII.GetBytes(adminPass, 0, Math.Min(adminPass.Length, 15), p, 12);
+            System.Text.Encoding.ASCII.GetBytes(nameApp, 0, Math.Min(nameApp.Length, 15), p, 28);
 
 
 
