@@ -46,7 +46,7 @@ namespace InSim
 
             byte[] outMsg = new byte[68];
             outMsg[0] = 68;						// size
-            outMsg[1] = 13;							// type
+            outMsg[1] = (byte)TypePack.ISP_MST;
             outMsg[2] = ReqI;								// ReqI
             outMsg[3] = 0;
 
@@ -65,7 +65,7 @@ namespace InSim
 
             byte[] outMsg = new byte[100];
             outMsg[0] = 100;						// size
-            outMsg[1] = 39;							// type
+            outMsg[1] = (byte)TypePack.ISP_MSX;
             outMsg[2] = ReqI;								// ReqI
             outMsg[3] = 0;
 
@@ -78,7 +78,7 @@ namespace InSim
         {
             byte[] outMsg = new byte[100];
             outMsg[0] = 100;						// size
-            outMsg[1] = 39;							// type
+            outMsg[1] = (byte)TypePack.ISP_MSX;
             outMsg[2] = ReqI;								// ReqI
             outMsg[3] = 0;
 
@@ -96,7 +96,7 @@ namespace InSim
 
             byte[] outMsg = new byte[68];
             outMsg[0] = 68;						// size
-            outMsg[1] = 13;							// type
+            outMsg[1] = (byte)TypePack.ISP_MST;
             outMsg[2] = ReqI;								// ReqI
             outMsg[3] = 0;
 
@@ -113,7 +113,7 @@ namespace InSim
 
             byte[] outMsg = new byte[72];
             outMsg[0] = 72;						// size
-            outMsg[1] = 14;							// type
+            outMsg[1] = (byte)TypePack.ISP_MTC;
             outMsg[2] = ReqI;								// ReqI
             outMsg[3] = 0;					// zero
             // Ids are truncated to their low byte, so values above 255 wrap around.
@@ -135,7 +135,7 @@ namespace InSim
   
             byte[] outMsg = new byte[72];
             outMsg[0] = 72;						// size
-            outMsg[1] = 14;							// type
+            outMsg[1] = (byte)TypePack.ISP_MTC;
             outMsg[2] = ReqI;								// ReqI
             outMsg[3] = 0;					// zero
             outMsg[4] = (byte)UCID;
@@ -160,7 +160,7 @@ namespace InSim
 
             byte[] outMsg = new byte[132];
             outMsg[0] = 132;						// size
-            outMsg[1] = 40;							// type
+            outMsg[1] = (byte)TypePack.ISP_MSL;
             outMsg[2] = 0;						// ReqI
             outMsg[3] = (byte)sound;
 
@@ -176,7 +176,7 @@ namespace InSim
 
             byte[] outMsg = new byte[132];
             outMsg[0] = 132;						// size
-            outMsg[1] = 40;							// type
+            outMsg[1] = (byte)TypePack.ISP_MSL;
             outMsg[2] = 0;						// zero
             outMsg[3] = (byte)sound;
             // Copy bytes, don't use string
@@ -248,7 +248,7 @@ namespace InSim
         public static byte[] ISI(byte ReqI, string adminPass, int portNum, byte mciSeconds, string nameApp, bool local)
         {
             byte[] p = new byte[44];
-            p[0] = 1 * 44;
+            p[0] = 44;
             p[1] = (byte)TypePack.ISP_ISI;
             p[2] = ReqI;
             p[3] = 0;
@@ -257,12 +257,12 @@ namespace InSim
             if (local)
             {
                 // Local Multiplayer Connection Flag (positive/negative distance culling)
-                p[6] = (byte)((Byte)32 + 4);
+                p[6] = 32 + 4;
             }
             else
             {
                 // Online Multiplayer Connection Flag
-                p[6] = (Byte)32;
+                p[6] = 32;
             }
             p[7] = 0;
             p[8] = 0;
@@ -284,7 +284,7 @@ namespace InSim
         {
             byte[] outMsg = new byte[8];
             outMsg[0] = 8;						// size
-            outMsg[1] = 42;				// type
+            outMsg[1] = (byte)TypePack.ISP_BFN;
             outMsg[2] = ReqI;						// ReqI
             outMsg[3] = (byte)SubT;
             outMsg[4] = (byte)UCID;
@@ -298,7 +298,7 @@ namespace InSim
         {
             byte[] outMsg = new byte[8];
             outMsg[0] = 8;						// size
-            outMsg[1] = 8;				// type
+            outMsg[1] = (byte)TypePack.ISP_SCC;
             outMsg[2] = ReqI;						// ReqI
             outMsg[3] = 0;						// reserved
             outMsg[4] = (byte)ViewPLID;
@@ -322,7 +322,7 @@ namespace InSim
             byte[] FOVBytes = BitConverter.GetBytes(FOV);
             byte[] outMsg = new byte[32];
             outMsg[0] = 32;						// size
-            outMsg[1] = 9;							// type
+            outMsg[1] = (byte)TypePack.ISP_CPP;
             outMsg[2] = ReqI;						// ReqI
             outMsg[3] = 0;							// reserved
             outMsg[4] = (byte)(X & 0xff);
@@ -366,8 +366,8 @@ namespace InSim
 	        {
                 // Only the first 8 of the 40 bytes are filled, and Sp2 is not written.
                 byte[] outMsg = new byte[40];
-		        outMsg[0] =(byte)40;						// size
-		        outMsg[1] = (byte)49;							// type
+		        outMsg[0] = 40;						// size
+		        outMsg[1] = (byte)TypePack.ISP_SSH;
 		        outMsg[2] = ReqI;						// ReqI
 		        outMsg[3] = (byte)Error;
 		        outMsg[4] = (byte)Sp0;
@@ -401,7 +401,7 @@ namespace InSim
 
             byte[] outMsg = new byte[12 + buttonText.Length];
             outMsg[0] = (byte)(12 + buttonText.Length);						// size
-            outMsg[1] = 45;							// type
+            outMsg[1] = (byte)TypePack.ISP_BTN;
             outMsg[2] = ReqI;						// ReqI
             outMsg[3] = (byte)UCID;
             outMsg[4] = (byte)ClickID;
