@@ -74,7 +74,7 @@ namespace InSim
                 enableOutG = false;
 
 
-	        // Select TCP or UPD mode
+	        // Select TCP or UDP mode
 	        if (this.TCPmode)
         	    insimConnectTCP(host, port, adminPassword, mode, nameApp, isLocal);
             else
@@ -94,15 +94,15 @@ namespace InSim
 		    int timeoutMax = 40;
 		    // The telemetry port is always the control port minus 1000, e.g. control port 29999
 		    // gives listener port 28999.
-		    int OutGplayPort = port-1000;
+		    int OutGaugePort = port-1000;
             // Create listener if OutGauge thing is used
             if (enableOutG)
             {
-                OutGplayPort = port - 1000;
-                createListener(OutGplayPort);
+                OutGaugePort = port - 1000;
+                createListener(OutGaugePort);
             }
             else
-                OutGplayPort = 0;
+                OutGaugePort = 0;
 
             //////////////////////////////
             // tcp-ip
@@ -139,7 +139,7 @@ namespace InSim
 
 
 		        // Connection successful, send initialise response 
-		        byte[] msgInit = Encoder.ISI(1,adminPassword,OutGplayPort,0,nameApp, isLocal);
+		        byte[] msgInit = Encoder.ISI(1,adminPassword,OutGaugePort,0,nameApp, isLocal);
 		        // Sends the init packet with the telemetry port so the game knows where to send
 		        // UDP data.
 		        try
@@ -187,18 +187,18 @@ namespace InSim
 		    // connects.
 		    int timeout = 0;
 		    int timeoutMax = 40;
-		    int OutGplayPort = port-1000;
+		    int OutGaugePort = port-1000;
             Console.Write("Connecting");
 
             // Create listener if OutGauge thing is used
             if (enableOutG)
             {
-                OutGplayPort = port - 1000;
-                createListener(OutGplayPort);
+                OutGaugePort = port - 1000;
+                createListener(OutGaugePort);
                 _listener.ReceiveTimeout = 1000;
             }
             else
-                OutGplayPort = 0;
+                OutGaugePort = 0;
 
 		    byte[] packet = null;
 		    string head;
@@ -220,11 +220,10 @@ namespace InSim
 				    throw;
 			    }
 
-			    // The Port arguzment tells LFS where to send UDP packages to.
+			    // The Port argument tells LFS where to send UDP packages to.
 			    // If it is 0, nothing is sent
-			    int InSimPort = OutGplayPort ;
 			    // to allow OutSim etc packages
-			    byte[] msgInit = Encoder.ISI(1,adminPassword,InSimPort,0,nameApp,isLocal);
+			    byte[] msgInit = Encoder.ISI(1,adminPassword,OutGaugePort,0,nameApp,isLocal);
 			    try
 			    {
 				    Send(msgInit,msgInit.Length);
@@ -374,18 +373,18 @@ namespace InSim
 	    }
 
         // ReceiveUDP 
-        //  1) If enableOutG is true - use _listner instead.
-        //  .2) otherwise just use uc.
+        //  1) If enableOutG is true - use _listener instead.
+        //  2) otherwise just use uc.
         //
-        // Notice - _listner has unvanted artifacts - force a resize
+        // Notice - _listener has unwanted artifacts - force a resize
 	    public byte[] ReceiveUDP()
 	    {
 		    if (enableOutG)
 		    {	
-			    byte[] ServerData1 = new byte[512];
-			    int recv = _listener.ReceiveFrom(ServerData1, ref remoteEP);
+			    byte[] buffer = new byte[512];
+			    int recv = _listener.ReceiveFrom(buffer, ref remoteEP);
 			    byte[] tmp = new byte[recv];
-			    Array.Copy(ServerData1, 0, tmp, 0, tmp.Length);
+			    Array.Copy(buffer, 0, tmp, 0, tmp.Length);
 			    return tmp; 
 		    }
 		    else
@@ -415,7 +414,7 @@ namespace InSim
 
 
 
-	    // Returns the type of packet. This actually points to the correct structur for the interpretation of the package.
+	    // Returns the type of packet. This actually points to the correct structure for the interpretation of the package.
 	    public string packetHead(byte [] packet)
 	    {
 
